@@ -360,7 +360,7 @@ namespace vdConverterInstall
 		{
 			ProcessStartInfo psi = new ProcessStartInfo(path + cmdname, parameters);
             
-			psi.WorkingDirectory =  path;
+			psi.WorkingDirectory =  Path.GetFullPath(path);
 
 			psi.UseShellExecute = true;
 			psi.WindowStyle = ProcessWindowStyle.Hidden;
