@@ -364,8 +364,10 @@ namespace vdConverterInstall
 
 			psi.UseShellExecute = true;
 			psi.WindowStyle = ProcessWindowStyle.Hidden;
-			Process theProcess = Process.Start(psi);
-			theProcess.WaitForExit();  
+			using (Process theProcess = Process.Start(psi))
+			{
+				theProcess.WaitForExit();  
+			}
 		}
 
 
