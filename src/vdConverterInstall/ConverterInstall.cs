@@ -234,14 +234,14 @@ namespace vdConverterInstall
 			if(!Context.Parameters.ContainsKey("DEV"))
 				return;
 
-			string PPMData = Context.Parameters["DEV"];
-			if (null == PPMData || "" == PPMData)
+			string helpFilesDir = Context.Parameters["DEV"];
+			if (null == helpFilesDir || "" == helpFilesDir)
 				return;
 
 			// DEV must end with a path separator, because the text is appended to it directly.
-			PPMData += @"dotnethelpfiles\";
+			helpFilesDir += @"dotnethelpfiles\";
 
-			if (!System.IO.Directory.Exists(PPMData))
+			if (!System.IO.Directory.Exists(helpFilesDir))
 				return; 
     
 			string specialdir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
@@ -263,24 +263,24 @@ namespace vdConverterInstall
 			{
 				// Existing files are overwritten. Any failure skips the remaining copies and help
 				// registration, and only shows a message, so the install still succeeds.
-				System.IO.File.Copy(PPMData + @"VectorDraw.Serialize.xml", installDir + @"VectorDraw.Serialize.xml", true);
-				System.IO.File.Copy(PPMData + @"VectorDraw.Render.XML", installDir + @"VectorDraw.Render.XML", true);
-				System.IO.File.Copy(PPMData + @"VectorDraw.Professional.xml", installDir + @"VectorDraw.Professional.xml", true);
-				System.IO.File.Copy(PPMData + @"VectorDraw.Geometry.xml", installDir + @"VectorDraw.Geometry.xml", true);
-				System.IO.File.Copy(PPMData + @"VectorDraw.Generics.xml", installDir + @"VectorDraw.Generics.xml", true);
-				System.IO.File.Copy(PPMData + @"vdFramedControl.XML", installDir + @"vdFramedControl.XML", true);
+				System.IO.File.Copy(helpFilesDir + @"VectorDraw.Serialize.xml", installDir + @"VectorDraw.Serialize.xml", true);
+				System.IO.File.Copy(helpFilesDir + @"VectorDraw.Render.XML", installDir + @"VectorDraw.Render.XML", true);
+				System.IO.File.Copy(helpFilesDir + @"VectorDraw.Professional.xml", installDir + @"VectorDraw.Professional.xml", true);
+				System.IO.File.Copy(helpFilesDir + @"VectorDraw.Geometry.xml", installDir + @"VectorDraw.Geometry.xml", true);
+				System.IO.File.Copy(helpFilesDir + @"VectorDraw.Generics.xml", installDir + @"VectorDraw.Generics.xml", true);
+				System.IO.File.Copy(helpFilesDir + @"vdFramedControl.XML", installDir + @"vdFramedControl.XML", true);
           
 				//register   the file    COL_vdraw6_VDF.hxc
 			
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/R /N /Namespace:VectorDraw /Description:\"VectorDraw.Render\" /Collection:COL_vdraw6_VDF.hxc");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/R /N /Namespace:VectorDraw /Description:\"VectorDraw.Render\" /Collection:COL_vdraw6_VDF.hxc");
 			
 			
 				//register VDF.hxs
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/R /T /namespace:VectorDraw /id:5000 /langid:1033 /helpfile:\"VDF.hxs\"");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/R /T /namespace:VectorDraw /id:5000 /langid:1033 /helpfile:\"VDF.hxs\"");
 			
 
 				// create the names to visual iterative plug in
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/R /P /productnamespace:MS.VSIPCC.v80 /producthxt:_DEFAULT /namespace:VectorDraw /hxt:_DEFAULT");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/R /P /productnamespace:MS.VSIPCC.v80 /producthxt:_DEFAULT /namespace:VectorDraw /hxt:_DEFAULT");
 			
 			}
 			catch (Exception ex)
@@ -296,13 +296,13 @@ namespace vdConverterInstall
 			if(!Context.Parameters.ContainsKey("DEV"))
 				return;
 
-			string PPMData = Context.Parameters["DEV"];
-			if (null == PPMData || "" == PPMData)
+			string helpFilesDir = Context.Parameters["DEV"];
+			if (null == helpFilesDir || "" == helpFilesDir)
 				return;
 
-			PPMData += @"dotnethelpfiles\";
+			helpFilesDir += @"dotnethelpfiles\";
 
-			if (!System.IO.Directory.Exists(PPMData))
+			if (!System.IO.Directory.Exists(helpFilesDir))
 				return; 
     
 			string specialdir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
@@ -328,15 +328,15 @@ namespace vdConverterInstall
         
 
 				// remove the names to visual iterative plug in
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/U /P /productnamespace:MS.VSIPCC.v80 /producthxt:_DEFAULT /namespace:VectorDraw /hxt:_DEFAULT");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/U /P /productnamespace:MS.VSIPCC.v80 /producthxt:_DEFAULT /namespace:VectorDraw /hxt:_DEFAULT");
 			
 				
 				//unregister VDF.hxs
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/U /T /namespace:VectorDraw /id:5000 /langid:1033 /helpfile:\"VDF.hxs\"");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/U /T /namespace:VectorDraw /id:5000 /langid:1033 /helpfile:\"VDF.hxs\"");
 
 				//unregister   the file    COL_vdraw6_VDF.hxc
             
-				runcmdcommand(PPMData,"InnovaHxReg.exe","/U /N /Namespace:VectorDraw /Description:\"VectorDraw.Render\" /Collection:COL_vdraw6_VDF.hxc");
+				runcmdcommand(helpFilesDir,"InnovaHxReg.exe","/U /N /Namespace:VectorDraw /Description:\"VectorDraw.Render\" /Collection:COL_vdraw6_VDF.hxc");
 			
 				
 			}
