@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using vdVersionInfo;
 
 
 
@@ -247,9 +248,9 @@ namespace vdConverterInstall
 			string specialdir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
 							
 			
-			string installDir =   specialdir + @"\VectorDraw\Common\6019\";
+			string installDir = specialdir + @"\VectorDraw\Common\" + Constants.build + @"\";
 
-			RegistryKey keyFXReg = Registry.LocalMachine .CreateSubKey( @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\VectorDraw 6019", RegistryKeyPermissionCheck.ReadWriteSubTree);
+			RegistryKey keyFXReg = Registry.LocalMachine .CreateSubKey( @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\VectorDraw " + Constants.build, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			
 			if (keyFXReg != null)
 			{
@@ -308,10 +309,10 @@ namespace vdConverterInstall
 			string specialdir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
 							
 			
-			string installDir =   specialdir + @"\VectorDraw\Common\6019\";
+			string installDir = specialdir + @"\VectorDraw\Common\" + Constants.build + @"\";
 
 			// Passing false means a missing key does not throw.
-			Registry.LocalMachine .DeleteSubKey( @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\VectorDraw 6019",false);
+			Registry.LocalMachine .DeleteSubKey( @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\VectorDraw " + Constants.build,false);
 			
 
 			//remove Needed Files

@@ -23,9 +23,9 @@ namespace vdVersionInfo
 
 
 
-		internal const string Standard = "6.1.6019.0";
+		internal const string Standard = "6.1." + build + "." + revision;
 
-		internal const string Converter = "3.0.6019.0";
+		internal const string Converter = "3.0." + build + "." + revision;
 		
 		
 
